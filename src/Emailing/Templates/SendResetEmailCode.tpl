@@ -1,0 +1,1 @@
+The code to confirm your new e-mail address is {{model.code}}.

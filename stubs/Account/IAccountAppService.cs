@@ -1,0 +1,6 @@
+// Stand-in for Volo.Abp.Account.Application.Contracts' IAccountAppService (not served here).
+namespace Volo.Abp.Account;
+
+public interface IAccountAppService
+{
+}
