@@ -19,8 +19,7 @@ var json = new JsonSerializerOptions(JsonSerializerDefaults.Web);
 using var application = await AbpApplicationFactory.CreateAsync<AbpAccountApplicationModule>(options =>
 {
     options.Configuration.BasePath = AppContext.BaseDirectory;
-    options.Services.AddLogging(logging => logging.AddSimpleConsole(console => console.SingleLine = true)
-        .AddFilter("Volo.Abp.Modularity", LogLevel.Warning));
+    options.Services.AddLogging(logging => logging.AddSimpleConsole(console => console.SingleLine = true));
 });
 await application.InitializeAsync();
 

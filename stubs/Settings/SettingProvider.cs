@@ -5,25 +5,23 @@ using Volo.Abp.DependencyInjection;
 
 namespace Volo.Abp.Settings;
 
-public class SettingProvider : ISettingProvider, ITransientDependency
+public class SettingProvider : ISettingProvider, ISingletonDependency
 {
     private readonly IConfiguration _configuration;
-    private readonly IEnumerable<ISettingDefinitionProvider> _definitionProviders;
+    private readonly SettingDefinitionContext _definitions = new();
 
     public SettingProvider(IConfiguration configuration, IEnumerable<ISettingDefinitionProvider> definitionProviders)
     {
         _configuration = configuration;
-        _definitionProviders = definitionProviders;
+        foreach (var provider in definitionProviders)
+        {
+            provider.Define(_definitions);
+        }
     }
 
     public Task<string> GetOrNullAsync(string name)
     {
-        var context = new SettingDefinitionContext();
-        foreach (var provider in _definitionProviders)
-        {
-            provider.Define(context);
-        }
-        if (!context.Definitions.TryGetValue(name, out var definition))
+        if (!_definitions.Definitions.TryGetValue(name, out var definition))
         {
             throw new AbpException("Undefined setting: " + name);
         }

@@ -8,33 +8,31 @@ using Volo.Abp.VirtualFileSystem;
 
 namespace Volo.Abp.TextTemplating;
 
-public class TemplateRenderer : ITemplateRenderer, ITransientDependency
+public class TemplateRenderer : ITemplateRenderer, ISingletonDependency
 {
     private readonly IVirtualFileProvider _virtualFileProvider;
-    private readonly IEnumerable<ITemplateDefinitionProvider> _definitionProviders;
+    private readonly TemplateDefinitionContext _definitions = new();
 
     public TemplateRenderer(IVirtualFileProvider virtualFileProvider,
         IEnumerable<ITemplateDefinitionProvider> definitionProviders)
     {
         _virtualFileProvider = virtualFileProvider;
-        _definitionProviders = definitionProviders;
+        foreach (var provider in definitionProviders)
+        {
+            provider.Define(_definitions);
+        }
     }
 
     public async Task<string> RenderAsync(string templateName, object model = null)
     {
-        var context = new TemplateDefinitionContext();
-        foreach (var provider in _definitionProviders)
-        {
-            provider.Define(context);
-        }
-        if (!context.Templates.TryGetValue(templateName, out var definition))
+        if (!_definitions.Templates.TryGetValue(templateName, out var definition))
         {
             throw new AbpException("Undefined template: " + templateName);
         }
         var content = await RenderFileAsync(definition, "model", model);
         return definition.Layout == null
             ? content
-            : await RenderFileAsync(context.Templates[definition.Layout], "content", content);
+            : await RenderFileAsync(_definitions.Templates[definition.Layout], "content", content);
     }
 
     private async Task<string> RenderFileAsync(TemplateDefinition definition, string name, object value)
