@@ -162,9 +162,9 @@ namespace IxvoLio.Abp.Account
                         {
                             (await UserManager.CreateAsync(user, input.Password).ConfigureAwait(false)).CheckErrors();
                         }
-                        await SecurityTokenCache.RemoveAsync(securityTokenCacheKey).ConfigureAwait(false);
                         await CurrentUnitOfWork.SaveChangesAsync().ConfigureAwait(false);
                     }
+                    await SecurityTokenCache.RemoveAsync(securityTokenCacheKey).ConfigureAwait(false);
                     return ObjectMapper.Map<Volo.Abp.Identity.IdentityUser, IdentityUserDto>(user);
                 }
             }
@@ -429,7 +429,7 @@ namespace IxvoLio.Abp.Account
         {
             await CheckCaptchaAsync(input.Token, input.Checker).ConfigureAwait(false);
             await CheckNewUserEmailNotBeUsedAsync(input.Email).ConfigureAwait(false);
-            string securityTokenCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N"), "ResetEmailCode");
+            string securityTokenCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N") + input.Email, "ResetEmailCode");
             int interval = await SettingProvider.GetAsync("Abp.Identity.User.SmsResetInterval", 1).ConfigureAwait(false);
             string code = await GeneratorCodeAsync(securityTokenCacheKey, interval).ConfigureAwait(false);
             await _accountEmailer.SendResetEmailCodeAsync(input.Email, code).ConfigureAwait(false);
@@ -445,7 +445,7 @@ namespace IxvoLio.Abp.Account
             await CheckCaptchaAsync(input.Token, input.Checker).ConfigureAwait(false);
             await CheckNewUserPhoneNumberNotBeUsedAsync(input.PhoneNumber).ConfigureAwait(false);
             var user = await UserManager.GetByIdAsync(input.UserId).ConfigureAwait(false);
-            string securityTokenCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N"), "ResetPhoneNumberCode");
+            string securityTokenCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N") + input.PhoneNumber, "ResetPhoneNumberCode");
             int interval = await SettingProvider.GetAsync("Abp.Identity.User.SmsResetInterval", 1).ConfigureAwait(false);
             string code = await GeneratorCodeAsync(securityTokenCacheKey, interval).ConfigureAwait(false);
             string template = await SettingProvider.GetOrNullAsync("Abp.Identity.User.VerifyPhoneNumberCode").ConfigureAwait(false);
@@ -462,7 +462,7 @@ namespace IxvoLio.Abp.Account
         public async Task ResetEmailAsync(ResetEmailDto input)
         {
             await CheckNewUserEmailNotBeUsedAsync(input.Email).ConfigureAwait(false);
-            string codeCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N"), "ResetEmailCode");
+            string codeCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N") + input.Email, "ResetEmailCode");
             if (!await VerifyCodeAsync(codeCacheKey, input.Code).ConfigureAwait(false))
             {
                 throw new UserFriendlyException(L["InvalidSmsVerifyCode"], logLevel: LogLevel.Warning);
@@ -486,7 +486,7 @@ namespace IxvoLio.Abp.Account
         public async Task ResetPhoneNumberAsync(ResetPhoneNumberDto input)
         {
             await CheckNewUserPhoneNumberNotBeUsedAsync(input.PhoneNumber).ConfigureAwait(false);
-            string codeCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N"), "ResetPhoneNumberCode");
+            string codeCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N") + input.PhoneNumber, "ResetPhoneNumberCode");
             if (!await VerifyCodeAsync(codeCacheKey, input.Code).ConfigureAwait(false))
             {
                 throw new UserFriendlyException(L["InvalidSmsVerifyCode"], logLevel: LogLevel.Warning);

@@ -126,9 +126,9 @@ namespace IxvoLio.Abp.Account
                             (await UserManager.CreateAsync(user, input.Password)).CheckErrors();
                         }
                         await _distributedEventBus.PublishAsync(new IdentityUserRegisterEto { Id = user.Id });
-                        await SecurityTokenCache.RemoveAsync(securityTokenCacheKey);
                         await CurrentUnitOfWork.SaveChangesAsync();
                     }
+                    await SecurityTokenCache.RemoveAsync(securityTokenCacheKey);
                     return ObjectMapper.Map<IdentityUser, IdentityUserDto>(user);
                 }
             }
@@ -334,7 +334,7 @@ namespace IxvoLio.Abp.Account
         {
             await CheckCaptchaAsync(input.Token, input.Checker);
             await CheckNewUserEmailNotBeUsedAsync(input.Email);
-            var securityTokenCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N"), "ResetEmailCode");
+            var securityTokenCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N") + input.Email, "ResetEmailCode");
             var interval = await SettingProvider.GetAsync<int>("Abp.Identity.User.SmsResetInterval", 1);
             var code = await GeneratorCodeAsync(securityTokenCacheKey, interval);
             await _accountEmailer.SendResetEmailCodeAsync(input.Email, code);
@@ -346,7 +346,7 @@ namespace IxvoLio.Abp.Account
             await CheckCaptchaAsync(input.Token, input.Checker);
             await CheckNewUserPhoneNumberNotBeUsedAsync(input.PhoneNumber);
             var user = await UserManager.GetByIdAsync(input.UserId);
-            var securityTokenCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N"), "ResetPhoneNumberCode");
+            var securityTokenCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N") + input.PhoneNumber, "ResetPhoneNumberCode");
             var interval = await SettingProvider.GetAsync<int>("Abp.Identity.User.SmsResetInterval", 1);
             var code = await GeneratorCodeAsync(securityTokenCacheKey, interval);
             var template = await SettingProvider.GetOrNullAsync("Abp.Identity.User.VerifyPhoneNumberCode");
@@ -358,7 +358,7 @@ namespace IxvoLio.Abp.Account
         public async Task ResetEmailAsync(ResetEmailDto input)
         {
             await CheckNewUserEmailNotBeUsedAsync(input.Email);
-            var codeCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N"), "ResetEmailCode");
+            var codeCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N") + input.Email, "ResetEmailCode");
             if (!await VerifyCodeAsync(codeCacheKey, input.Code))
             {
                 throw new UserFriendlyException(L["InvalidSmsVerifyCode"]);
@@ -378,7 +378,7 @@ namespace IxvoLio.Abp.Account
         public async Task ResetPhoneNumberAsync(ResetPhoneNumberDto input)
         {
             await CheckNewUserPhoneNumberNotBeUsedAsync(input.PhoneNumber);
-            var codeCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N"), "ResetPhoneNumberCode");
+            var codeCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N") + input.PhoneNumber, "ResetPhoneNumberCode");
             if (!await VerifyCodeAsync(codeCacheKey, input.Code))
             {
                 throw new UserFriendlyException(L["InvalidSmsVerifyCode"]);

@@ -1,5 +1,6 @@
 using IxvoLio.Abp.Account.Dtos;
 using Microsoft.AspNetCore.Identity;
+using Volo.Abp;
 using Volo.Abp.Identity;
 
 namespace IxvoLio.Abp.Account.Tests;
@@ -28,6 +29,8 @@ public class AccountAppServiceTests : AccountTestBase
 
         var registered = await SigninOrRegisterAsync();
         var signedIn = await SigninOrRegisterAsync();
+        await Assert.ThrowsAsync<UserFriendlyException>(() => Service.SigninOrRegisterAsync(
+            new PhoneSigninOrRegisterDto { PhoneNumber = Phone, Code = LastSmsCode }));
 
         Assert.Equal(Phone, registered.UserName);
         Assert.True(registered.PhoneNumberConfirmed);
@@ -134,6 +137,8 @@ public class AccountAppServiceTests : AccountTestBase
         await Service.SendResetEmailCodeAsync(new SendResetEmailCodeDto
             { Token = Guid.NewGuid(), Checker = "1,2", UserId = dto.Id, Email = "new@example.com" });
         Assert.Equal("new@example.com", Sent.Emails[^1].To);
+        await Assert.ThrowsAsync<UserFriendlyException>(() => Service.ResetEmailAsync(new ResetEmailDto
+            { UserId = dto.Id, Email = "other@example.com", Code = LastEmailCode, State = state }));
 
         await Service.ResetEmailAsync(new ResetEmailDto
             { UserId = dto.Id, Email = "new@example.com", Code = LastEmailCode, State = state });
@@ -152,6 +157,8 @@ public class AccountAppServiceTests : AccountTestBase
         await Service.SendResetPhoneNumberCodeAsync(new SendResetPhoneNumberCodeDto
             { Token = Guid.NewGuid(), Checker = "1,2", UserId = dto.Id, PhoneNumber = "13900000002" });
         Assert.Equal("13900000002", Sent.Sms[^1].PhoneNumber);
+        await Assert.ThrowsAsync<UserFriendlyException>(() => Service.ResetPhoneNumberAsync(new ResetPhoneNumberDto
+            { UserId = dto.Id, PhoneNumber = "13900000003", Code = LastSmsCode, State = state }));
 
         await Service.ResetPhoneNumberAsync(new ResetPhoneNumberDto
             { UserId = dto.Id, PhoneNumber = "13900000002", Code = LastSmsCode, State = state });

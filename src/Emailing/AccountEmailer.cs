@@ -92,7 +92,7 @@ public class AccountEmailer : Volo.Abp.Account.Emailing.AccountEmailer, IAccount
             }).ConfigureAwait(false);
         await _emailSender.SendAsync(
            email,
-           _stringLocalizer["SendResetEmailCodeSubject"],
+           _stringLocalizer["SendEmailConfirmedCodeSubject"],
            emailContent).ConfigureAwait(false);
     }
 }
