@@ -142,7 +142,7 @@ namespace IxvoLio.Abp.Account
             if (input.Code.Equals(securityTokenCacheItem.Token) && int.TryParse(input.Code, out int token))
             {
                 byte[] securityToken = Encoding.Unicode.GetBytes(securityTokenCacheItem.SecurityToken);
-                if (TotpService.ValidateCode(securityToken, (int)token, securityTokenCacheKey))
+                if (TotpService.ValidateCode(securityToken, token, securityTokenCacheKey))
                 {
                     if (register)
                     {
@@ -190,7 +190,7 @@ namespace IxvoLio.Abp.Account
             if (input.Code.Equals(securityTokenCacheItem.Token) && int.TryParse(input.Code, out int token))
             {
                 byte[] securityToken = Encoding.Unicode.GetBytes(securityTokenCacheItem.SecurityToken);
-                if (TotpService.ValidateCode(securityToken, (int)token, securityTokenCacheKey))
+                if (TotpService.ValidateCode(securityToken, token, securityTokenCacheKey))
                 {
                     string userEmail = input.EmailAddress ?? input.PhoneNumber + "@" + (CurrentTenant.Name ?? "default") + ".io";
                     string userName = input.UserName ?? input.PhoneNumber;
@@ -379,8 +379,7 @@ namespace IxvoLio.Abp.Account
             {
                 await SecurityTokenCache.RemoveAsync(securityTokenCacheKey).ConfigureAwait(false);
                 securityTokenCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(user.Id.ToString("N"), $"ResetState{input.ActionWay}");
-                string code = await GeneratorCodeAsync(securityTokenCacheKey, 20).ConfigureAwait(false);
-                return code;
+                return await GeneratorCodeAsync(securityTokenCacheKey, 20).ConfigureAwait(false);
             }
             throw new UserFriendlyException(L["InvalidSmsVerifyCode"], logLevel: LogLevel.Warning);
         }
@@ -415,8 +414,7 @@ namespace IxvoLio.Abp.Account
             {
                 await SecurityTokenCache.RemoveAsync(securityTokenCacheKey).ConfigureAwait(false);
                 securityTokenCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(user.Id.ToString("N"), $"ResetState{input.ActionWay}");
-                string code = await GeneratorCodeAsync(securityTokenCacheKey, 20).ConfigureAwait(false);
-                return code;
+                return await GeneratorCodeAsync(securityTokenCacheKey, 20).ConfigureAwait(false);
             }
             throw new UserFriendlyException(L["InvalidSmsVerifyCode"], logLevel: LogLevel.Warning);
         }
@@ -634,7 +632,7 @@ namespace IxvoLio.Abp.Account
             if (code.Equals(securityTokenCacheItem.Token) && int.TryParse(code, out int token))
             {
                 byte[] sToken = Encoding.Unicode.GetBytes(securityTokenCacheItem.SecurityToken);
-                return TotpService.ValidateCode(sToken, (int)token, key);
+                return TotpService.ValidateCode(sToken, token, key);
             }
             return false;
         }

@@ -297,8 +297,7 @@ namespace IxvoLio.Abp.Account
             {
                 await SecurityTokenCache.RemoveAsync(securityTokenCacheKey);
                 securityTokenCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(user.Id.ToString("N"), $"ResetState{input.ActionWay}");
-                var code = await GeneratorCodeAsync(securityTokenCacheKey, 20);
-                return code;
+                return await GeneratorCodeAsync(securityTokenCacheKey, 20);
             }
             throw new UserFriendlyException(L["InvalidSmsVerifyCode"]);
         }
@@ -324,8 +323,7 @@ namespace IxvoLio.Abp.Account
             {
                 await SecurityTokenCache.RemoveAsync(securityTokenCacheKey);
                 securityTokenCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(user.Id.ToString("N"), $"ResetState{input.ActionWay}");
-                var code = await GeneratorCodeAsync(securityTokenCacheKey, 20);
-                return code;
+                return await GeneratorCodeAsync(securityTokenCacheKey, 20);
             }
             throw new UserFriendlyException(L["InvalidSmsVerifyCode"]);
         }
@@ -364,7 +362,7 @@ namespace IxvoLio.Abp.Account
                 throw new UserFriendlyException(L["InvalidSmsVerifyCode"]);
             }
 
-            var stateCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N"), $"ResetState20");
+            var stateCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N"), "ResetState20");
             if(!await VerifyCodeAsync(stateCacheKey,input.State))
             {
                 throw new UserFriendlyException(L["InvalidSmsVerifyCode"]);
@@ -383,7 +381,7 @@ namespace IxvoLio.Abp.Account
             {
                 throw new UserFriendlyException(L["InvalidSmsVerifyCode"]);
             }
-            var stateCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N"), $"ResetState10");
+            var stateCacheKey = SmsSecurityTokenCacheItem.CalculateCacheKey(input.UserId.ToString("N"), "ResetState10");
             if (!await VerifyCodeAsync(stateCacheKey, input.State))
             {
                 throw new UserFriendlyException(L["InvalidSmsVerifyCode"]);
