@@ -631,8 +631,8 @@ namespace IxvoLio.Abp.Account
             }
             if (code.Equals(securityTokenCacheItem.Token) && int.TryParse(code, out int token))
             {
-                byte[] sToken = Encoding.Unicode.GetBytes(securityTokenCacheItem.SecurityToken);
-                return TotpService.ValidateCode(sToken, token, key);
+                byte[] securityToken = Encoding.Unicode.GetBytes(securityTokenCacheItem.SecurityToken);
+                return TotpService.ValidateCode(securityToken, token, key);
             }
             return false;
         }

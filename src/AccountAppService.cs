@@ -421,8 +421,8 @@ namespace IxvoLio.Abp.Account
 
         protected async virtual Task CheckCaptchaAsync(Guid? token, string checker)
         {
-            var v = await SettingProvider.GetOrNullAsync("Abp.Identity.SignIn.VerifyCaptcha");
-            if (bool.TryParse(v, out var ok))
+            var verifyCaptcha = await SettingProvider.GetOrNullAsync("Abp.Identity.SignIn.VerifyCaptcha");
+            if (bool.TryParse(verifyCaptcha, out var ok))
             {
                 if (!ok) {
                     return;
@@ -484,8 +484,8 @@ namespace IxvoLio.Abp.Account
             }
             if (code.Equals(securityTokenCacheItem.Token) && int.TryParse(code, out var token))
             {
-                var sToken = System.Text.Encoding.Unicode.GetBytes(securityTokenCacheItem.SecurityToken);
-                return TotpService.ValidateCode(sToken, token, key);
+                var securityToken = System.Text.Encoding.Unicode.GetBytes(securityTokenCacheItem.SecurityToken);
+                return TotpService.ValidateCode(securityToken, token, key);
             }
             return false;
         }
