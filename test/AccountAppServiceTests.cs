@@ -6,7 +6,7 @@ using Volo.Abp.Identity;
 namespace IxvoLio.Abp.Account.Tests;
 
 /// <summary>
-/// One test a job of IAccountAppService.
+/// One test for each operation of IAccountAppService.
 /// </summary>
 public class AccountAppServiceTests : AccountTestBase
 {

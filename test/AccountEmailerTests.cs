@@ -3,7 +3,7 @@ using IxvoLio.Abp.Account.Emailing;
 namespace IxvoLio.Abp.Account.Tests;
 
 /// <summary>
-/// IAccountEmailer's own job, and the e-mail that its template and the layout make.
+/// IAccountEmailer's own operation, and the e-mail that its template and the layout make.
 /// </summary>
 public class AccountEmailerTests : AccountTestBase
 {

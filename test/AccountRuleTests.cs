@@ -7,7 +7,7 @@ using Volo.Abp.Identity.Security;
 namespace IxvoLio.Abp.Account.Tests;
 
 /// <summary>
-/// The rules and error paths that the jobs rest on, answered with the module's texts.
+/// The rules and error paths that the operations rest on, answered with the module's texts.
 /// </summary>
 public class AccountRuleTests : AccountTestBase
 {
